@@ -79,7 +79,7 @@ public sealed class DigiCertProvisioningProvider : ProvisioningProviderBase, IPr
         // A null previous order id marks a fresh order. RenewAsync goes down this same path with
         // the id it parsed.
         return OnAccountAsync(context.Server, Denied<CertificateOrderState>(),
-            api => _orders.OrderAsync(api, context, previousOrderId: null, ct));
+            api => _orders.OrderAsync(api, context, renewalOfOrderId: null, ct));
     }
 
     /// <inheritdoc />

@@ -101,9 +101,9 @@ internal sealed class DigiCertStateReader
     /// <summary>True when at least one name is validated by HTTP or DNS and still has to be validated.</summary>
     private static bool NeedsToken(DigiCertValidation state) =>
         state.Names.Any(names =>
-            DigiCertStepStatuses.ToStatus(names.Status) == CertificateValidationStepStatus.Required
-            && DigiCertDcvMethods.FromWire(names.Method ?? state.OrderDcvMethod) is CertificateDcvMethod.Http
-                or CertificateDcvMethod.Cname or CertificateDcvMethod.Txt);
+            DigiCertStepStatuses.ToStatus(names.Status) == CertificateValidationStepStatus.Pending
+            && DigiCertDcvMethods.FromWire(names.Method ?? state.OrderDcvMethod) is CertificateDcvMethod.HttpToken
+                or CertificateDcvMethod.DnsCnameToken or CertificateDcvMethod.DnsTxtToken);
 
     /// <summary>The random value behind the HTTP and DNS methods, read once for the order.</summary>
     private async Task<string?> RandomValueAsync(IDigiCertApi api, long orderId, CancellationToken ct)
@@ -125,24 +125,24 @@ internal sealed class DigiCertStateReader
         var step = new CertificateValidationStep(name, method, status);
 
         // Only a step that still has to be done carries the record that performs it.
-        if (status is not CertificateValidationStepStatus.Required || token is null)
+        if (status is not CertificateValidationStepStatus.Pending || token is null)
         {
             return step;
         }
 
         return method switch
         {
-            CertificateDcvMethod.Http => step with
+            CertificateDcvMethod.HttpToken => step with
             {
                 HttpUrl = DigiCertDcvInstructions.HttpUrl(name),
                 HttpContent = token,
             },
-            CertificateDcvMethod.Cname => step with
+            CertificateDcvMethod.DnsCnameToken => step with
             {
                 CnameHost = DigiCertDcvInstructions.CnameHost(baseDomain ?? name),
                 CnameTarget = DigiCertDcvInstructions.CnameTarget(token),
             },
-            CertificateDcvMethod.Txt => step with
+            CertificateDcvMethod.DnsTxtToken => step with
             {
                 TxtRecordName = DigiCertDcvInstructions.TxtRecordName(baseDomain ?? name),
                 TxtRecordValue = token,

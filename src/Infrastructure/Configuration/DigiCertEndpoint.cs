@@ -15,9 +15,6 @@ public sealed class DigiCertEndpoint
     /// <summary>The single header a signed request carries.</summary>
     public const string KeyHeader = "X-DC-DEVKEY";
 
-    private const string ArgumentSeparator = "&";
-    private const string ValueSeparator = "=";
-
     /// <summary>
     /// The https default port is given explicitly, so the Uri prints no port and stays fixed for
     /// every call.
@@ -64,16 +61,11 @@ public sealed class DigiCertEndpoint
     /// <summary>
     /// <paramref name="path"/> is relative to /services/v2/, as built by <see cref="DigiCertPaths"/>.
     /// </summary>
-    public Uri Resolve(string path, IEnumerable<KeyValuePair<string, string>> query)
+    public Uri Resolve(string path)
     {
-        // Each key and value is escaped separately, so the pair ("a b", "1") becomes a%20b=1.
-        var arguments = string.Join(
-            ArgumentSeparator,
-            query.Select(pair => Uri.EscapeDataString(pair.Key) + ValueSeparator + Uri.EscapeDataString(pair.Value)));
-
         // The path is appended as given, so callers pass segments already escaped by
         // DigiCertPaths.
-        return new UriBuilder(BaseAddress) { Path = "/services/v2/" + path, Query = arguments }.Uri;
+        return new UriBuilder(BaseAddress) { Path = "/services/v2/" + path }.Uri;
     }
 
     public void Sign(HttpRequestMessage message)
