@@ -182,7 +182,7 @@ app.MapPost("/stand-in/order/{id:long}/approve", (long id) => OnOrder(id, order 
     if (order.Status is "pending" or "reissue_pending")
     {
         var request = CertificateRequest.LoadSigningRequestPem(order.Csr, HashAlgorithmName.SHA256);
-        (order.Pem, _) = ca.Issue(request, order.Names, order.Years);
+        order.Pem = ca.Issue(request, order.Names, order.Years);
         order.CertificateId = nextCertificateId++;
         (order.Status, order.Validated, order.RevokeRequested) = ("issued", true, false);
     }

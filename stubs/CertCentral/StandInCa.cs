@@ -17,7 +17,7 @@ internal sealed class StandInCa
     }
 
     /// <summary>A leaf for the CSR's key and the order's names, with the intermediate after it; no root, no key.</summary>
-    public (string Pem, string SerialNumber) Issue(CertificateRequest csr, IReadOnlyList<string> names, int years)
+    public string Issue(CertificateRequest csr, IReadOnlyList<string> names, int years)
     {
         var request = new CertificateRequest(new X500DistinguishedName("CN=" + names[0]), csr.PublicKey,
             HashAlgorithmName.SHA256);
@@ -38,7 +38,7 @@ internal sealed class StandInCa
         using var signer = _intermediate.GetECDsaPrivateKey()!;
         using var leaf = request.Create(_intermediate.SubjectName, X509SignatureGenerator.CreateForECDsa(signer),
             now.AddMinutes(-1), notAfter, Serial());
-        return (leaf.ExportCertificatePem() + "\n" + _intermediate.ExportCertificatePem() + "\n", leaf.SerialNumber);
+        return leaf.ExportCertificatePem() + "\n" + _intermediate.ExportCertificatePem() + "\n";
     }
 
     /// <summary>The self-signed TLS certificate the stand-in serves under the API's host name.</summary>
