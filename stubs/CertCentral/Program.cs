@@ -42,13 +42,13 @@ api.MapGet("product/pricing", () => Results.Json(new
 {
     standard_prices = catalog.Select(product => new { product.NameId, product.Prices }),
 }, wire));
-api.MapGet("product/{nameId}", (string nameId) => catalog.FirstOrDefault(product => product.NameId == nameId) is { } found
+api.MapGet("product/{nameId}", (string nameId) => ProductOf(nameId) is { } found
     ? Results.Json(found with { Prices = null }, wire)
     : Error(404, "not_found|product", "No such product."));
 
 api.MapPost("order/certificate/{nameId}", (string nameId, JsonObject body) =>
 {
-    if (catalog.FirstOrDefault(product => product.NameId == nameId) is not { } product)
+    if (ProductOf(nameId) is not { } product)
     {
         return Error(404, "not_found|product", "No such product.");
     }
@@ -181,7 +181,7 @@ app.MapPost("/stand-in/order/{id:long}/approve", (long id) => OnOrder(id, order 
 {
     if (order.Status is "pending" or "reissue_pending")
     {
-        var request = CertificateRequest.LoadSigningRequestPem(order.Csr, HashAlgorithmName.SHA256);
+        var request = CertificateRequest.LoadSigningRequest(order.Csr, HashAlgorithmName.SHA256);
         order.Pem = ca.Issue(request, order.Names, order.Years);
         order.CertificateId = nextCertificateId++;
         (order.Status, order.Validated, order.RevokeRequested) = ("issued", true, false);
@@ -203,6 +203,8 @@ app.Run();
 IResult Error(int status, string code, string message) =>
     Results.Json(new { errors = new[] { new { code, message } } }, statusCode: status);
 
+Product? ProductOf(string nameId) => catalog.FirstOrDefault(product => product.NameId == nameId);
+
 IResult NotFound() => Error(404, "not_found", "No such order or certificate.");
 
 IResult OnOrder(long id, Func<Order, IResult> run)
@@ -223,8 +225,8 @@ IResult OnCertificate(long certificateId, Func<Order, IResult> run)
     }
 }
 
-// The names and the PEM request of an order body, or null when the CSR is not a PKCS#10 request.
-(List<string> Names, string Csr)? ReadCertificate(JsonObject body)
+// The names and the DER request of an order body, or null when the CSR is not a PKCS#10 request.
+(List<string> Names, byte[] Csr)? ReadCertificate(JsonObject body)
 {
     var certificate = body["certificate"];
     var commonName = (string?)certificate?["common_name"];
@@ -243,7 +245,7 @@ IResult OnCertificate(long certificateId, Func<Order, IResult> run)
         CertificateRequest.LoadSigningRequest(der, HashAlgorithmName.SHA256);
         var names = new List<string> { commonName };
         names.AddRange(certificate!["dns_names"]?.AsArray().Select(name => (string)name!).Except(names) ?? []);
-        return (names, PemEncoding.WriteString("CERTIFICATE REQUEST", der));
+        return (names, der);
     }
     catch (Exception exception) when (exception is FormatException or CryptographicException)
     {
@@ -273,7 +275,7 @@ namespace CertCentral
         public string RandomValue { get; } = Convert.ToHexStringLower(RandomNumberGenerator.GetBytes(16));
         public string Status { get; set; } = "pending";
         public required List<string> Names { get; set; }
-        public required string Csr { get; set; }
+        public required byte[] Csr { get; set; }
         public required string DcvMethod { get; set; }
         public bool Validated { get; set; }
         public bool RevokeRequested { get; set; }
