@@ -211,7 +211,7 @@ internal sealed class DigiCertSender(
 
     private HttpRequestMessage BuildMessage(DigiCertCall call)
     {
-        var request = new HttpRequestMessage(call.Method, _endpoint.Resolve(call.Path));
+        var request = new HttpRequestMessage(call.Method, _endpoint.Resolve(call.Path, []));
         _endpoint.Sign(request);
         if (call.ExpectsJson)
         {

@@ -15,6 +15,9 @@ public sealed class DigiCertEndpoint
     /// <summary>The single header a signed request carries.</summary>
     public const string KeyHeader = "X-DC-DEVKEY";
 
+    private const string ArgumentSeparator = "&";
+    private const string ValueSeparator = "=";
+
     /// <summary>
     /// The https default port is given explicitly, so the Uri prints no port and stays fixed for
     /// every call.
@@ -61,11 +64,16 @@ public sealed class DigiCertEndpoint
     /// <summary>
     /// <paramref name="path"/> is relative to /services/v2/, as built by <see cref="DigiCertPaths"/>.
     /// </summary>
-    public Uri Resolve(string path)
+    public Uri Resolve(string path, IEnumerable<KeyValuePair<string, string>> query)
     {
+        // Each key and value is escaped separately, so the pair ("a b", "1") becomes a%20b=1.
+        var arguments = string.Join(
+            ArgumentSeparator,
+            query.Select(pair => Uri.EscapeDataString(pair.Key) + ValueSeparator + Uri.EscapeDataString(pair.Value)));
+
         // The path is appended as given, so callers pass segments already escaped by
         // DigiCertPaths.
-        return new UriBuilder(BaseAddress) { Path = "/services/v2/" + path }.Uri;
+        return new UriBuilder(BaseAddress) { Path = "/services/v2/" + path, Query = arguments }.Uri;
     }
 
     public void Sign(HttpRequestMessage message)
