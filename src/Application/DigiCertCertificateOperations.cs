@@ -181,10 +181,21 @@ internal sealed class DigiCertCertificateOperations
                 "an issued order names no certificate");
         }
 
-        // The mark goes down before the call, so a repeat revoke sees it. A refused call clears it
-        // again.
+        // The mark goes down before the call, so a repeat revoke sees it. A refused or thrown call
+        // clears it again.
         await _marks.MarkRevokeRequestedAsync(found.Id, ct);
-        var revoked = await api.RevokeAsync(certificateId, ct);
+        DigiCertResult<DigiCertRevocation> revoked;
+        try
+        {
+            revoked = await api.RevokeAsync(certificateId, ct);
+        }
+        catch
+        {
+            // Cleared without the caller's token, so a cancelled call clears it too.
+            await _marks.ClearRevokeRequestAsync(found.Id, CancellationToken.None);
+            throw;
+        }
+
         if (revoked.Value is not { } requested)
         {
             // The request was not filed: the order must not be left

@@ -12,9 +12,9 @@ public sealed record DigiCertPersonName(string First, string Last)
 {
     /// <summary>
     /// Given/family when the panel supplied BOTH; otherwise the first-space split of
-    /// <see cref="CertificateOrganizationContact.ContactName"/>.
+    /// <see cref="CertificateOrganizationContact.ContactName"/>, or null when it has no break either.
     /// </summary>
-    public static DigiCertPersonName Of(CertificateOrganizationContact contact)
+    public static DigiCertPersonName? Of(CertificateOrganizationContact contact)
     {
         ArgumentNullException.ThrowIfNull(contact);
 

@@ -1,5 +1,6 @@
 using System.Net;
 using Hostpanel.Sdk.Plugins.Enums;
+using Renrelia.Hostpanel.Plugins.DigiCert.Domain.Exceptions;
 
 namespace DigiCert.Tests;
 
@@ -54,6 +55,16 @@ public sealed class ActionRuleTests
         var result = await _api.Provider().RevokeAsync(TestData.Action(), _ct);
 
         Assert.Equal((PanelOperationOutcome.Refused, PanelRefusalReason.Unclassified), (result.Outcome, result.Reason));
+        Assert.Empty(_api.Marks);
+    }
+
+    [Fact]
+    public async Task ARevokeThatThrowsClearsTheMark()
+    {
+        _api.Order(7, "issued", 70).On("PUT certificate/70/revoke", HttpStatusCode.InternalServerError);
+
+        await Assert.ThrowsAsync<DigiCertApiException>(() => _api.Provider().RevokeAsync(TestData.Action(), _ct));
+
         Assert.Empty(_api.Marks);
     }
 
