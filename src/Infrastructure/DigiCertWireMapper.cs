@@ -7,7 +7,7 @@ using Renrelia.Hostpanel.Plugins.DigiCert.Infrastructure.Dtos;
 namespace Renrelia.Hostpanel.Plugins.DigiCert.Infrastructure;
 
 /// <summary>
-/// Converts DigiCert wire DTOs into domain values and builds the order request body (DigiCERT-4.3).
+/// Converts DigiCert wire DTOs into domain values and builds the order request body.
 /// </summary>
 internal static class DigiCertWireMapper
 {
@@ -49,7 +49,7 @@ internal static class DigiCertWireMapper
 
     /// <summary>
     /// Lists per-product, per-lifetime costs, skipping products without a name id
-    /// and prices without a three-letter currency code (DC-15).
+    /// and prices without a three-letter currency code.
     /// </summary>
     public static IReadOnlyList<DigiCertPrice> ToPrices(DigiCertPricingWire wire)
     {
@@ -72,7 +72,7 @@ internal static class DigiCertWireMapper
 
     /// <summary>
     /// Builds the order body; organization and contact data are included only when the
-    /// order carries an organization and a contact name (DigiCERT-4.3).
+    /// order carries an organization and a contact name.
     /// </summary>
     public static DigiCertOrderBodyWire ToBody(DigiCertNewOrder order) => new(
         Certificate(order.CommonName, order.Sans, order.Csr),
@@ -113,7 +113,7 @@ internal static class DigiCertWireMapper
         return emails.Count == 0 ? null : emails;
     }
 
-    /// <summary>DigiCERT's organization block also carries the organization contact details.</summary>
+    /// <summary>DigiCert's organization block also carries the organization contact details.</summary>
     private static DigiCertOrganizationWire? Organization(DigiCertNewOrder order)
     {
         var organization = order.Organization;
@@ -133,7 +133,7 @@ internal static class DigiCertWireMapper
             contact);
     }
 
-    /// <summary>Organization contact, split into the first/last names DigiCERT expects.</summary>
+    /// <summary>Organization contact, split into the first/last names DigiCert expects.</summary>
     private static DigiCertContactWire? Contact(DigiCertNewOrder order)
     {
         var organization = order.Organization;

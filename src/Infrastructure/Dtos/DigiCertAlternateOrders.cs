@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 
 namespace Renrelia.Hostpanel.Plugins.DigiCert.Infrastructure.Dtos;
 
-/// <summary>DigiCert /order/certificate/{id}/alternate response (DC-18).</summary>
+/// <summary>DigiCert order/alternate/{alternative_order_id} response.</summary>
 internal sealed record DigiCertAlternateOrdersWire(
     [property: JsonPropertyName("orders")] IReadOnlyList<DigiCertAlternateOrderWire> Orders);
 

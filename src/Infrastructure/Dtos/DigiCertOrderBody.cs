@@ -3,7 +3,7 @@ using System.Text.Json.Serialization;
 
 namespace Renrelia.Hostpanel.Plugins.DigiCert.Infrastructure.Dtos;
 
-/// <summary>Certificate part of the DigiCert order and reissue request bodies (DigiCERT-5.3).</summary>
+/// <summary>Certificate part of the DigiCert order and reissue request bodies.</summary>
 internal sealed record DigiCertCertificateBodyWire(
     [property: JsonPropertyName("common_name")] string CommonName,
     [property: JsonPropertyName("dns_names"), JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)] IReadOnlyList<string>? DnsNames,

@@ -6,7 +6,7 @@ using Renrelia.Hostpanel.Plugins.DigiCert.Application.Interfaces;
 
 namespace Renrelia.Hostpanel.Plugins.DigiCert.Infrastructure.Storage;
 
-/// <summary>Plugin-store backed revoke-request marks (DigiCERT-4.6).</summary>
+/// <summary>Plugin-store backed revoke-request marks.</summary>
 internal sealed class DigiCertMarkStore(IPluginStore store) : IDigiCertMarks
 {
     private const string RevokePrefix = "revoke-requested:";
