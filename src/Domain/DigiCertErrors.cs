@@ -1,5 +1,6 @@
 using System.Net;
 using Hostpanel.Sdk.Plugins.Enums;
+using Renrelia.Hostpanel.Plugins.DigiCert.Domain.Enums;
 
 namespace Renrelia.Hostpanel.Plugins.DigiCert.Domain;
 
@@ -66,7 +67,7 @@ public static class DigiCertErrors
             HttpStatusCode.NotFound when code == NotFoundProduct => Refuse(PanelRefusalReason.Unavailable, code),
             HttpStatusCode.NotFound when code.StartsWith(NotFound, StringComparison.Ordinal) =>
                 new DigiCertFailure(
-                    Renrelia.Hostpanel.Plugins.DigiCert.Domain.Enums.DigiCertFailureKind.NotFound,
+                    DigiCertFailureKind.NotFound,
                     PanelRefusalReason.Unclassified,
                     code),
             HttpStatusCode.Unauthorized or HttpStatusCode.Forbidden => Refuse(PanelRefusalReason.Forbidden, code),
@@ -80,12 +81,12 @@ public static class DigiCertErrors
     /// The API-failure kind for a status that is not a panel refusal: rate limits keep their own
     /// lane so <c>integration_ratelimited</c> stays a distinct, agent-branchable error class.
     /// </summary>
-    public static Renrelia.Hostpanel.Plugins.DigiCert.Domain.Enums.DigiCertApiFailureKind KindOf(HttpStatusCode status) =>
+    public static DigiCertApiFailureKind KindOf(HttpStatusCode status) =>
         status == HttpStatusCode.TooManyRequests
-            ? Renrelia.Hostpanel.Plugins.DigiCert.Domain.Enums.DigiCertApiFailureKind.RateLimited
+            ? DigiCertApiFailureKind.RateLimited
             : (int)status >= 500
-                ? Renrelia.Hostpanel.Plugins.DigiCert.Domain.Enums.DigiCertApiFailureKind.ServerError
-                : Renrelia.Hostpanel.Plugins.DigiCert.Domain.Enums.DigiCertApiFailureKind.Unexpected;
+                ? DigiCertApiFailureKind.ServerError
+                : DigiCertApiFailureKind.Unexpected;
 
     /// <summary>
     /// Only reached for 400, 409 and 422. A 401 or 403 is Forbidden whatever its code.
@@ -115,11 +116,11 @@ public static class DigiCertErrors
     /// Unclassified.
     /// </summary>
     private static DigiCertFailure Refuse(PanelRefusalReason reason, string code) =>
-        new(Renrelia.Hostpanel.Plugins.DigiCert.Domain.Enums.DigiCertFailureKind.Refused, reason, code);
+        new(DigiCertFailureKind.Refused, reason, code);
 }
 
 /// <summary>The classification of one DigiCert error response.</summary>
 public sealed record DigiCertFailure(
-    Renrelia.Hostpanel.Plugins.DigiCert.Domain.Enums.DigiCertFailureKind Kind,
+    DigiCertFailureKind Kind,
     PanelRefusalReason Reason,
     string Code);

@@ -70,7 +70,7 @@ internal sealed class DigiCertSender(
     {
         try
         {
-            var code = System.Text.Json.JsonSerializer
+            var code = JsonSerializer
                 .Deserialize<DigiCertErrorsWire>(text, DigiCertJson.Options)
                 ?.Errors?.FirstOrDefault()?.Code;
             // Only a code of 1 to 64 lowercase ASCII letters, digits, '_' or '|' is kept, so
@@ -94,7 +94,7 @@ internal sealed class DigiCertSender(
         {
             // A literal JSON null is reported as an empty answer and malformed JSON as the wrong
             // JSON. Both keep the status.
-            return System.Text.Json.JsonSerializer.Deserialize<TWire>(reply.Text, DigiCertJson.Options)
+            return JsonSerializer.Deserialize<TWire>(reply.Text, DigiCertJson.Options)
                    ?? throw new DigiCertApiException(
                        DigiCertApiFailureKind.Unexpected,
                        call.Operation,

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using global::Hostpanel.Sdk.Plugins.Certificates;
+using Hostpanel.Sdk.Plugins.Certificates;
 using Renrelia.Hostpanel.Plugins.DigiCert.Domain;
 using Renrelia.Hostpanel.Plugins.DigiCert.Infrastructure.Dtos;
 

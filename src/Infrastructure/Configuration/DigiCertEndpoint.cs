@@ -38,7 +38,7 @@ public sealed class DigiCertEndpoint
     /// The endpoint for a server's connection, or null when the connection is not plain https to
     /// www.digicert.com on port 443 or carries no usable key.
     /// </summary>
-    public static DigiCertEndpoint? TryCreate(global::Hostpanel.Sdk.Plugins.Provisioning.PanelServerConnection server)
+    public static DigiCertEndpoint? TryCreate(PanelServerConnection server)
     {
         // Plain http would expose the key in transit, and whitespace or control characters could
         // split or corrupt the header value.

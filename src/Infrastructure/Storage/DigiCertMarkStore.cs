@@ -1,7 +1,7 @@
 using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
-using global::Hostpanel.Sdk.Plugins.Store;
+using Hostpanel.Sdk.Plugins.Store;
 using Renrelia.Hostpanel.Plugins.DigiCert.Application.Interfaces;
 
 namespace Renrelia.Hostpanel.Plugins.DigiCert.Infrastructure.Storage;
