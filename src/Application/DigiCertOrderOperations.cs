@@ -116,7 +116,7 @@ internal sealed class DigiCertOrderOperations
             return DigiCertOutcomes.Value<CertificateOrderState>(DigiCertStateReader.Failure(current.Failure));
         }
         // This is an exact, case-sensitive match against the upstream status string.
-        if (order.Status != "issued")
+        if (order.Status != DigiCertOrderStatuses.Issued)
         {
             // Only an issued order is reissued.
             return ValueResult<CertificateOrderState, PanelRefusalReason>.Refused(

@@ -35,25 +35,25 @@ internal sealed class DigiCertApiClient : IDigiCertApi
     /// <inheritdoc />
     public async Task<DigiCertResult<IReadOnlyList<DigiCertProduct>>> ListProductsAsync(CancellationToken ct)
     {
-        return Map(await _sender.SendAsync<DigiCertProductsWire>(DigiCertCall.Get("list products", "product"), ct), DigiCertWireMapper.ToProducts);
+        return Map(await _sender.SendAsync<DigiCertProductsWire>(DigiCertCall.Get(DigiCertWireWords.ListProducts, DigiCertPaths.Products), ct), DigiCertWireMapper.ToProducts);
     }
 
     /// <inheritdoc />
     public async Task<DigiCertResult<DigiCertProductInfo>> GetProductAsync(string nameId, CancellationToken ct)
     {
-        return Map(await _sender.SendAsync<DigiCertProductInfoWire>(DigiCertCall.Get("get product", DigiCertPaths.Product(nameId)), ct), wire => DigiCertWireMapper.ToProductInfo(nameId, wire));
+        return Map(await _sender.SendAsync<DigiCertProductInfoWire>(DigiCertCall.Get(DigiCertWireWords.GetProduct, DigiCertPaths.Product(nameId)), ct), wire => DigiCertWireMapper.ToProductInfo(nameId, wire));
     }
 
     /// <inheritdoc />
     public async Task<DigiCertResult<IReadOnlyList<DigiCertPrice>>> ListPricesAsync(CancellationToken ct)
     {
-        return Map(await _sender.SendAsync<DigiCertPricingWire>(DigiCertCall.Get("list prices", "product/pricing"), ct), DigiCertWireMapper.ToPrices);
+        return Map(await _sender.SendAsync<DigiCertPricingWire>(DigiCertCall.Get(DigiCertWireWords.ListPrices, DigiCertPaths.Pricing), ct), DigiCertWireMapper.ToPrices);
     }
 
     /// <inheritdoc />
     public async Task<DigiCertResult<IReadOnlyList<long>>> FindOrderIdsAsync(string alternativeOrderId, CancellationToken ct)
     {
-        var answer = await _sender.SendAsync<DigiCertAlternateOrdersWire>(DigiCertCall.Get("find orders", DigiCertPaths.Alternate(alternativeOrderId)), ct);
+        var answer = await _sender.SendAsync<DigiCertAlternateOrdersWire>(DigiCertCall.Get(DigiCertWireWords.FindOrders, DigiCertPaths.Alternate(alternativeOrderId)), ct);
 
         // DigiCert answers 404 when no order carries the reference; an answer, not a fault.
         if (answer.Failure is { Kind: DigiCertFailureKind.NotFound })
@@ -72,19 +72,19 @@ internal sealed class DigiCertApiClient : IDigiCertApi
     /// <inheritdoc />
     public async Task<DigiCertResult<DigiCertOrder>> GetOrderAsync(long orderId, CancellationToken ct)
     {
-        return Map(await _sender.SendAsync<DigiCertOrderWire>(DigiCertCall.Get("get order", DigiCertPaths.Order(orderId, null)), ct), DigiCertWireMapper.ToOrder);
+        return Map(await _sender.SendAsync<DigiCertOrderWire>(DigiCertCall.Get(DigiCertWireWords.GetOrder, DigiCertPaths.Order(orderId)), ct), DigiCertWireMapper.ToOrder);
     }
 
     /// <inheritdoc />
     public async Task<DigiCertResult<DigiCertValidation>> GetValidationAsync(long orderId, CancellationToken ct)
     {
-        return Map(await _sender.SendAsync<DigiCertValidationWire>(DigiCertCall.Get("get order validation", DigiCertPaths.Order(orderId, "validation")), ct), DigiCertWireMapper.ToValidation);
+        return Map(await _sender.SendAsync<DigiCertValidationWire>(DigiCertCall.Get(DigiCertWireWords.GetValidation, DigiCertPaths.Order(orderId, DigiCertWireWords.Validation)), ct), DigiCertWireMapper.ToValidation);
     }
 
     /// <inheritdoc />
     public async Task<DigiCertResult<string>> GetRandomValueAsync(long orderId, CancellationToken ct)
     {
-        var call = DigiCertCall.Put("get random value", DigiCertPaths.Order(orderId, "dcv-random-value"));
+        var call = DigiCertCall.Put(DigiCertWireWords.GetRandomValue, DigiCertPaths.Order(orderId, DigiCertWireWords.RandomValue));
         var answer = await _sender.SendAsync<DigiCertRandomValueWire>(call, ct);
 
         // A 2xx answer that names no value is a fault.
@@ -103,15 +103,15 @@ internal sealed class DigiCertApiClient : IDigiCertApi
     /// <inheritdoc />
     public async Task<DigiCertResult<DigiCertPlacedOrder>> PlaceOrderAsync(DigiCertNewOrder order, CancellationToken ct)
     {
-        var call = DigiCertCall.Send(HttpMethod.Post, "place order", DigiCertPaths.NewOrder(order.ProductId), DigiCertWireMapper.ToBody(order));
+        var call = DigiCertCall.Send(HttpMethod.Post, DigiCertWireWords.PlaceOrder, DigiCertPaths.NewOrder(order.ProductId), DigiCertWireMapper.ToBody(order));
         return Placed(call, await _sender.SendAsync<DigiCertPlacedOrderWire>(call, ct));
     }
 
     /// <inheritdoc />
     public async Task<DigiCertResult<DigiCertPlacedOrder>> ReissueAsync(DigiCertReissue reissue, CancellationToken ct)
     {
-        var path = DigiCertPaths.Order(reissue.OrderId, "reissue");
-        var call = DigiCertCall.Send(HttpMethod.Post, "reissue", path, DigiCertWireMapper.ToBody(reissue));
+        var path = DigiCertPaths.Order(reissue.OrderId, DigiCertWireWords.Reissue);
+        var call = DigiCertCall.Send(HttpMethod.Post, DigiCertWireWords.ReissueOrder, path, DigiCertWireMapper.ToBody(reissue));
         return Placed(call, await _sender.SendAsync<DigiCertPlacedOrderWire>(call, ct));
     }
 
@@ -119,8 +119,8 @@ internal sealed class DigiCertApiClient : IDigiCertApi
     public async Task<DigiCertResult> CancelOrderAsync(long orderId, string? note, CancellationToken ct)
     {
         // The note may be null and is sent as given beside the canceled status.
-        var body = new DigiCertStatusBodyWire("canceled", note);
-        var call = DigiCertCall.Send(HttpMethod.Put, "cancel order", DigiCertPaths.Order(orderId, "status"), body);
+        var body = new DigiCertStatusBodyWire(DigiCertWireWords.Canceled, note);
+        var call = DigiCertCall.Send(HttpMethod.Put, DigiCertWireWords.CancelOrder, DigiCertPaths.Order(orderId, DigiCertWireWords.Status), body);
         var answer = await _sender.SendForReplyAsync(call, ct);
         // Any 2xx counts as done, and the reply body is never read.
         return answer.Failure is { } failure ? DigiCertResult.Fail(failure) : DigiCertResult.Accept();
@@ -130,8 +130,8 @@ internal sealed class DigiCertApiClient : IDigiCertApi
     public async Task<DigiCertResult<DigiCertRevocation>> RevokeAsync(long certificateId, CancellationToken ct)
     {
         // Every revocation sends this same reason; the caller cannot choose it.
-        var body = new DigiCertRevokeBodyWire("cessationOfOperation");
-        var call = DigiCertCall.Send(HttpMethod.Put, "revoke certificate", DigiCertPaths.Revoke(certificateId), body);
+        var body = new DigiCertRevokeBodyWire(DigiCertWireWords.CessationOfOperation);
+        var call = DigiCertCall.Send(HttpMethod.Put, DigiCertWireWords.RevokeCertificate, DigiCertPaths.Revoke(certificateId), body);
         var answer = await _sender.SendForReplyAsync(call, ct);
 
         // The 2xx answers only; a third answer is not one the reference describes, so it is a fault, never a guess.
@@ -156,7 +156,7 @@ internal sealed class DigiCertApiClient : IDigiCertApi
     public async Task<DigiCertResult<IssuedCertificate>> DownloadAsync(long certificateId, CancellationToken ct)
     {
         // The reply is read as raw text, not JSON, because the bundle is parsed from it below.
-        var call = DigiCertCall.GetText("download certificate", DigiCertPaths.Download(certificateId));
+        var call = DigiCertCall.GetText(DigiCertWireWords.DownloadCertificate, DigiCertPaths.Download(certificateId));
         var answer = await _sender.SendForReplyAsync(call, ct);
 
         if (answer.Value is not { } reply)
@@ -173,7 +173,7 @@ internal sealed class DigiCertApiClient : IDigiCertApi
     public async Task<DigiCertResult> CheckAccessAsync(CancellationToken ct)
     {
         // The account probe of the reference.
-        var answer = await _sender.SendForReplyAsync(DigiCertCall.Get("check access", "user/me"), ct);
+        var answer = await _sender.SendForReplyAsync(DigiCertCall.Get(DigiCertWireWords.CheckAccess, DigiCertPaths.Me), ct);
         // Any 2xx grants access; a failed probe returns the sender's failure unchanged.
         return answer.Failure is { } failure ? DigiCertResult.Fail(failure) : DigiCertResult.Accept();
     }

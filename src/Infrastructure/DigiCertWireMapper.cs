@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Hostpanel.Sdk.Plugins.Certificates;
 using Renrelia.Hostpanel.Plugins.DigiCert.Domain;
+using Renrelia.Hostpanel.Plugins.DigiCert.Infrastructure.Configuration;
 using Renrelia.Hostpanel.Plugins.DigiCert.Infrastructure.Dtos;
 
 namespace Renrelia.Hostpanel.Plugins.DigiCert.Infrastructure;
@@ -82,7 +83,7 @@ internal static class DigiCertWireMapper
         Organization(order),
         Contact(order),
         order.AlternativeOrderId,
-        "balance",
+        DigiCertWireWords.PaymentBalance,
         true,
         order.RenewalOfOrderId);
 
@@ -96,7 +97,7 @@ internal static class DigiCertWireMapper
     /// hash is always sha256.
     /// </summary>
     private static DigiCertCertificateBodyWire Certificate(string commonName, IReadOnlyList<string> sans, string csr) =>
-        new(commonName, sans.Count == 0 ? null : sans, csr, "sha256");
+        new(commonName, sans.Count == 0 ? null : sans, csr, DigiCertWireWords.SignatureHash);
 
     /// <summary>Per-domain DCV email addresses from the approver list, when the caller supplied them.</summary>
     private static IReadOnlyList<DigiCertDcvEmailWire>? DcvEmails(DigiCertNewOrder order)

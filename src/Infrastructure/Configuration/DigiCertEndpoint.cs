@@ -1,5 +1,6 @@
 using System.Net.Http;
 using Hostpanel.Sdk.Plugins.Provisioning;
+using Renrelia.Hostpanel.Plugins.DigiCert.Domain;
 
 namespace Renrelia.Hostpanel.Plugins.DigiCert.Infrastructure.Configuration;
 
@@ -22,7 +23,7 @@ public sealed class DigiCertEndpoint
     /// The https default port is given explicitly, so the Uri prints no port and stays fixed for
     /// every call.
     /// </summary>
-    private static readonly Uri ApiAddress = new UriBuilder(Uri.UriSchemeHttps, "www.digicert.com", 443).Uri;
+    private static readonly Uri ApiAddress = new UriBuilder(Uri.UriSchemeHttps, DigiCertConnectionDefaults.Host, DigiCertConnectionDefaults.Port).Uri;
 
     private readonly string _key;
 
@@ -51,8 +52,8 @@ public sealed class DigiCertEndpoint
 
         // Only the one API host passes, compared case-insensitively, and a missing port counts as
         // 443, so the key never goes to another address.
-        var onTheApiHost = string.Equals(server.Hostname, "www.digicert.com", StringComparison.OrdinalIgnoreCase);
-        var onTheApiPort = server.Port is null or 443;
+        var onTheApiHost = string.Equals(server.Hostname, DigiCertConnectionDefaults.Host, StringComparison.OrdinalIgnoreCase);
+        var onTheApiPort = server.Port is null or DigiCertConnectionDefaults.Port;
         if (!onTheApiHost || !onTheApiPort)
         {
             return null;
@@ -73,7 +74,7 @@ public sealed class DigiCertEndpoint
 
         // The path is appended as given, so callers pass segments already escaped by
         // DigiCertPaths.
-        return new UriBuilder(BaseAddress) { Path = "/services/v2/" + path, Query = arguments }.Uri;
+        return new UriBuilder(BaseAddress) { Path = "/" + DigiCertConnectionDefaults.BasePath + "/" + path, Query = arguments }.Uri;
     }
 
     public void Sign(HttpRequestMessage message)

@@ -36,9 +36,6 @@ internal static class DigiCertPaths
     public static string Revoke(long certificateId) =>
         "certificate/" + certificateId.ToString(CultureInfo.InvariantCulture) + "/revoke";
 
-    /// <summary>
-    /// The format is hardcoded here and matches PemWithoutRoot.
-    /// </summary>
     public static string Download(long certificateId) =>
-        "certificate/" + certificateId.ToString(CultureInfo.InvariantCulture) + "/download/format/pem_noroot";
+        "certificate/" + certificateId.ToString(CultureInfo.InvariantCulture) + "/download/format/" + PemWithoutRoot;
 }
